@@ -200,8 +200,8 @@ namespace SampleMPVA
                 }
             }
             // Price levels are counted in ticks, inclusive at both ends; with min 100, max 101 and
-            // tick 0.25 this gives 5 levels.
-            int valuesCount = (int)Math.Round((maxPrice - minPrice) / _tickSize) + 1;
+            // tick 0.25 this gives 5 levels; a range with no valid price has none.
+            int valuesCount = maxPrice < minPrice ? 0 : (int)Math.Round((maxPrice - minPrice) / _tickSize) + 1;
             Profile result = new Profile(startIndex, minPrice, valuesCount, sessionsCount);
             // The walk goes backwards in time, so session ids count down from the last session to
             // 0.

@@ -21,6 +21,22 @@ namespace TestOperators
             return 1;
         }
 
+        public void Calculate(IList<double>[] i_inputs, double[] io_outputs, ref IDeepCloneable io_state,
+            IList<object> io_primitives)
+        {
+            io_outputs[0] = i_inputs[0][0];
+
+            // The second input, modulo the number of symbol types, picks the symbol; the third is
+            // added to the price and the fourth is the symbol's COLORREF.
+            var symbolType = (SymbolType)_symbolTypes[(int)i_inputs[1][0] % _symbolTypes.Length];
+            var price = i_inputs[0][0] + i_inputs[2][0];
+            var symbolColor = colorFromCOLORREF((uint)i_inputs[3][0]);
+            var symbol = new SymbolPrimitive(symbolType, new ChartPosition(new ChartTime(), price));
+            symbol.Color = symbolColor;
+            symbol.Tooltip = string.Format("Symbol type = {0}\nColor = {1}", symbolType, symbolColor);
+            io_primitives.Add(symbol);
+        }
+
         /// <summary>
         /// The conversion is the same as in ShowLine. The red and blue bytes swap, and the high
         /// byte is inverted into alpha, so 0 means opaque.
