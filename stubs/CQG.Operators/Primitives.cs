@@ -93,6 +93,7 @@ namespace CQG.Operators.Primitives
         {
             Text = text;
             Point = point;
+            SizeFactorMultiplier = 1;
         }
 
         public string Text { get; set; }
@@ -112,6 +113,7 @@ namespace CQG.Operators.Primitives
         {
             Type = type;
             Point = point;
+            SizeFactor = 1;
         }
 
         public SymbolType Type { get; set; }
