@@ -10,22 +10,22 @@ namespace StudyLibraries.Tests
     internal class OperatorCalls
     {
         private readonly IOperator _operator;
+        private readonly int _windowLength;
         private IDeepCloneable _state;
 
         public OperatorCalls(IOperator op, IBarsRebuilder rebuilder, params string[] given)
         {
             _operator = op;
-            WindowLength = op.Initialize(Parameters(op.GetType(), given), rebuilder);
+            _windowLength = op.Initialize(parameters(op.GetType(), given), rebuilder);
         }
 
-        public int WindowLength { get; private set; }
         public double Output { get; private set; }
 
         /// <summary>
         /// Every parameter name of the signature, "" where not given, and every "-name=value"
         /// chart setting given.
         /// </summary>
-        public static Dictionary<string, string> Parameters(Type operatorType, params string[] given)
+        private static Dictionary<string, string> parameters(Type operatorType, params string[] given)
         {
             var signature = operatorType.GetCustomAttribute<CQGOperatorAttribute>().Signature;
             var names = signature.Substring(signature.IndexOf('(') + 1).TrimEnd(')').Split(',')
@@ -42,7 +42,7 @@ namespace StudyLibraries.Tests
         public List<object> Calculate(params double[][] inputs)
         {
             var windows = inputs.Select(values => (IList<double>)Enumerable.Repeat(double.NaN,
-                WindowLength - values.Length).Concat(values).ToList()).ToArray();
+                _windowLength - values.Length).Concat(values).ToList()).ToArray();
             var outputs = new double[1];
             var primitives = new List<object>();
             // Each bar starts from a copy of the state the previous bar left.
