@@ -33,12 +33,13 @@ namespace StudyLibraries.Tests
         }
 
         [Fact]
-        public void ADayStartWithNoEarlierPriceDrawsNothing()
+        public void ADayWithNoValidPriceDrawsNothing()
         {
             var op = new OperatorCalls(new SampleMPVA.SampleMPVA(), null, "-MinimumValueChange=0.25");
 
-            var primitives = op.Calculate(new[] { 100.0 }, new[] { 101.0 }, new[] { 0.0 }, new[] { 0.0 },
-                new[] { 0.0 }, new[] { 0.0 });
+            // The current day's only bar so far has no low or high.
+            var primitives = op.Calculate(new[] { double.NaN }, new[] { double.NaN }, new[] { 0.0 }, new[] { 0.0 },
+                new[] { 1.0 }, new[] { 0.0 });
 
             Assert.Empty(primitives);
         }

@@ -288,19 +288,20 @@ namespace SampleOrderDisplay
                 foreach (CQGOrder order in query.Orders)
                 {
                     // Only filled and working orders are kept, because only those two states are
-                    // drawn.
-                    if (order.GWStatus == eOrderStatus.osFilled || order.GWStatus == eOrderStatus.osInOrderBook)
+                    // drawn; one that cqgCEL_OrderChanged already added is not added again.
+                    if ((order.GWStatus == eOrderStatus.osFilled || order.GWStatus == eOrderStatus.osInOrderBook)
+                        && !info.Orders.Exists(x => x.OrderId == order.GWOrderID))
                     {
                         info.Orders.Add(new OrderInfo(order));
                     }                    
                 }
+            }
 
-                // Subscribers are notified once, after the last account's query succeeds; if any
-                // query failed, no full update follows from it.
-                if (info.Queries.Count == 0)
-                {
-                    info.UpdateOrders();
-                }
+            // Subscribers are notified once, after the last account's query ends, so orders from
+            // the successful queries are drawn even when another query failed.
+            if (info.Queries.Count == 0)
+            {
+                info.UpdateOrders();
             }
         }
 
