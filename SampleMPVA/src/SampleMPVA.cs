@@ -261,11 +261,11 @@ namespace SampleMPVA
         private static Color colorFromCOLORREF(uint color)
         {
             // BBGGRR => RRGGBB
-            uint b2 = (255u << 24) - (color & 0xFF000000);
-            uint r2 = (color & 0xFF) << 16;
-            uint g2 = color & 0xFF00;
-            uint b1 = (color & 0xFF0000) >> 16;
-            return Color.FromArgb((int)(b2 | r2 | g2 | b1));
+            uint alpha = (255u << 24) - (color & 0xFF000000);
+            uint red = (color & 0xFF) << 16;
+            uint green = color & 0xFF00;
+            uint blue = (color & 0xFF0000) >> 16;
+            return Color.FromArgb((int)(alpha | red | green | blue));
         }
 
         private static DateTime _year1900 = new DateTime(1900, 1, 1);

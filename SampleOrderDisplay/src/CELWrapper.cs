@@ -363,10 +363,10 @@ namespace SampleOrderDisplay
 
                 // We need to remove CQGOrder from orders, because it's state has changed.
                 // But if order state remain InOrderBook or Filled we should add new OrderInfo.
-                bool orderState = (order.GWStatus == eOrderStatus.osFilled || order.GWStatus == eOrderStatus.osInOrderBook);
+                bool isFilledOrWorking = (order.GWStatus == eOrderStatus.osFilled || order.GWStatus == eOrderStatus.osInOrderBook);
                 // A newly added order that stays filled or working skips removal, since no entry
                 // exists for it yet.
-                if (!orderState || changeType == eChangeType.ctChanged || changeType == eChangeType.ctRemoved)
+                if (!isFilledOrWorking || changeType == eChangeType.ctChanged || changeType == eChangeType.ctRemoved)
                 {
                     var orderInfo = info.Orders.Find(x => order.GWOrderID == x.OrderId);
                     if (orderInfo != null)
@@ -378,7 +378,7 @@ namespace SampleOrderDisplay
                     }
                 }
 
-                if (orderState)
+                if (isFilledOrWorking)
                 {
                     OrderInfo orderInfo = new OrderInfo(order);
                     info.Orders.Add(orderInfo);

@@ -132,11 +132,11 @@ namespace SampleOrderDisplay
                             }
                             color = order.Side == eOrderSide.osdBuy ? _buyColorFilled : _sellColorFilled;
                         }
-                        var position = new SymbolPrimitive(symbol, new ChartPosition(null, order.Price));
-                        position.Color = color;
-                        position.SizeFactor = _filledSize;
-                        position.Tooltip = order.Description;
-                        io_primitives.Add(position);
+                        var fillSymbol = new SymbolPrimitive(symbol, new ChartPosition(null, order.Price));
+                        fillSymbol.Color = color;
+                        fillSymbol.SizeFactor = _filledSize;
+                        fillSymbol.Tooltip = order.Description;
+                        io_primitives.Add(fillSymbol);
                     }
                 }
             }

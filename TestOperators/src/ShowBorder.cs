@@ -22,9 +22,9 @@ namespace TestOperators
         /// </summary>
         public int Initialize(IDictionary<string, string> i_params, IBarsRebuilder i_barsRebuilder)
         {
-            string parTmp1 = i_params["borderType"];
-            if (!string.IsNullOrEmpty(parTmp1))
-                _borderType = int.Parse(parTmp1) > 0 ? BorderPrimitiveType.Outside : BorderPrimitiveType.Inside;
+            string borderTypeStr = i_params["borderType"];
+            if (!string.IsNullOrEmpty(borderTypeStr))
+                _borderType = int.Parse(borderTypeStr) > 0 ? BorderPrimitiveType.Outside : BorderPrimitiveType.Inside;
             return 1;
         }
         public void Calculate(IList<double>[] i_inputs, double[] io_outputs, ref IDeepCloneable io_state,

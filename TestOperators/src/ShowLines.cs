@@ -19,12 +19,12 @@ namespace TestOperators
     {
         public int Initialize(IDictionary<string, string> i_params, IBarsRebuilder i_barsRebuilder)
         {
-            double parTmp1;
+            double width;
             // The width is parsed with the invariant culture, so "1.5" reads the same under any
             // locale. A value that fails to parse keeps the default of 1.0.
             if (double.TryParse(i_params["width"], System.Globalization.NumberStyles.Float,
-                                                System.Globalization.CultureInfo.InvariantCulture, out parTmp1))
-                _width = parTmp1;
+                                                System.Globalization.CultureInfo.InvariantCulture, out width))
+                _width = width;
             return 1;
         }
 
@@ -51,13 +51,13 @@ namespace TestOperators
             if (intLineType == 3 || intLineType == 4)
                 line.EndsInPoint2 = true;
 
-            // push line width parameter in 0..5 range
-            int lineWidth = ((int) i_inputs[1][0] % 6);
-            if (lineWidth >= 4) lineWidth = 5;
+            // push line style in 0..5 range
+            int lineStyle = ((int) i_inputs[1][0] % 6);
+            if (lineStyle >= 4) lineStyle = 5;
 
             // The fifth input is read as a COLORREF number and cast straight to uint.
             var lineColor = colorFromCOLORREF((uint) i_inputs[4][0]);
-            line.Pen = new PrimitivePen(lineColor, lineWidth, _width);
+            line.Pen = new PrimitivePen(lineColor, lineStyle, _width);
             line.Tooltip = string.Format("Line type = {0}\nColor = {1}",
                 (intLineType == 1) ? "Line" 
                                     : (intLineType == 2) ? "Ray" 

@@ -18,13 +18,13 @@ namespace TestOperators
     {
         public int Initialize(IDictionary<string, string> i_params, IBarsRebuilder i_barsRebuilder)
         {
-            int parTmp1;
+            int opacity;
             // Opacities are masked to their low 8 bits, so 256 gives 0 and 300 gives 44. Text that
             // does not parse leaves them at 255.
-            if (int.TryParse(i_params["foreOpacity"], out parTmp1))
-                _foreOpacity = parTmp1 & 255;
-            if (int.TryParse(i_params["backOpacity"], out parTmp1))
-                _backOpacity = parTmp1 & 255;
+            if (int.TryParse(i_params["foreOpacity"], out opacity))
+                _foreOpacity = opacity & 255;
+            if (int.TryParse(i_params["backOpacity"], out opacity))
+                _backOpacity = opacity & 255;
             return 1;
         }
 
