@@ -6,7 +6,7 @@ using CQG.Operators.Primitives;
 
 namespace SampleMPVA
 {
-    [CQGOperatorAttribute("SampleMPVA(@, @, @, @, @, @, color0, color1, color2, pocColor)", FillInvalids = false)]
+    [CQGOperator("SampleMPVA(@, @, @, @, @, @, color0, color1, color2, pocColor)", FillInvalids = false)]
     public class SampleMPVA : IOperator
     {
         private class State : IDeepCloneable

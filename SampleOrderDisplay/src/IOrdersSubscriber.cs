@@ -11,7 +11,7 @@ namespace SampleOrderDisplay
     /// <summary>
     /// startTime defaults to null when the caller gives none.
     /// </summary>
-    void UpdateOrders(IList<OrderInfo> ordersList, DateTime? startTime = (DateTime?)null);
+    void UpdateOrders(IList<OrderInfo> ordersList, DateTime? startTime = null);
     void OnError(string errorMessage);
   }
 }

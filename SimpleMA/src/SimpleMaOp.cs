@@ -52,9 +52,8 @@ namespace SimpleMA
         {
             // Sums every value in the window on each call, so each update costs O(P).
             double sum = 0;
-            foreach (double obj in i_inputs[0])
+            foreach (double val in i_inputs[0])
             {
-                double val = (double) obj;
                 // A single NaN anywhere in the window makes the output NaN instead of a partial
                 // average.
                 if (double.IsNaN(val))
